@@ -33,10 +33,15 @@ public class UpdaterTests
         @"Device\VersaUV v3\DocLib VersaUV v3.png", @"Device\VersaUV v3\VersaUV v3.png",
     };
 
-    readonly string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
-    string Install => Directory.CreateDirectory(Path.Combine(root, "install")).FullName;
+    readonly string root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+    readonly string Install;
     string SystemDrive => Path.Combine(root, "system");
     string Config => Path.Combine(root, "config");
+
+    public UpdaterTests()
+    {
+        Install = Directory.CreateDirectory(Path.Combine(root, "install")).FullName;
+    }
 
     static string Local(string path) => path.Replace('\\', Path.DirectorySeparatorChar);
 
