@@ -12,6 +12,10 @@ namespace OnSupport_Updater
     /// </summary>
     static class Program
     {
+        // Held in a static field, so the mutex lives as long as the process and no collection can
+        // finalize it and free the name for a second updater.
+        static Mutex mutex;
+
         /// <summary>
         /// アプリケーションのメイン エントリ ポイント
         /// </summary>
@@ -92,7 +96,7 @@ namespace OnSupport_Updater
             }
 
             // 二重起動防止
-            Mutex mutex = new Mutex( false, "Welsalio OnSupport Mutex" );
+            mutex = new Mutex( false, "Welsalio OnSupport Mutex" );
             // The mutex is never released explicitly; it stays held until the process exits.
             if( !mutex.WaitOne( mutexTimeout , false ) )
             {
