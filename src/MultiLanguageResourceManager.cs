@@ -12,6 +12,7 @@ namespace OnSupport_Updater
         {
             MessageBox_OnSupportNotInstalled,
             MessageBox_OnSupportIsRuning,
+            MessageBox_UpdateFailed,
             Label_Progressing,
             Label_UpdateMessage,
             Label_UpdateInfo,
@@ -30,6 +31,7 @@ namespace OnSupport_Updater
             {
                 { StringTag.MessageBox_OnSupportNotInstalled, "Welsalio OnSupport is not installed, so it cannot be updated." },
                 { StringTag.MessageBox_OnSupportIsRuning, "Welsalio OnSupport or its updater is already running. Close it and try again." },
+                { StringTag.MessageBox_UpdateFailed, "Welsalio OnSupport could not be updated." },
                 { StringTag.Label_Progressing, "Updating..." },
                 { StringTag.Label_UpdateMessage, "Welsalio OnSupport will be updated. Click Update to start." },
                 { StringTag.Label_UpdateInfo, "For what this update brings, see the update information." },
@@ -46,6 +48,7 @@ namespace OnSupport_Updater
             {
                 { StringTag.MessageBox_OnSupportNotInstalled, "Welsalio OnSupport がインストールされていないため、アップデートできません。" },
                 { StringTag.MessageBox_OnSupportIsRuning, "Welsalio OnSupport またはアップデータが既に起動しています。終了してから実行してください。" },
+                { StringTag.MessageBox_UpdateFailed, "Welsalio OnSupport をアップデートできませんでした。" },
                 { StringTag.Label_Progressing, "アップデート中..." },
                 { StringTag.Label_UpdateMessage, "Welsalio OnSupport をアップデートします。[アップデート] をクリックすると開始します。" },
                 { StringTag.Label_UpdateInfo, "このアップデートの内容は、アップデート情報をご覧ください。" },

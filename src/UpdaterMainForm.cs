@@ -23,6 +23,7 @@ namespace OnSupport_Updater
         /// </summary>
         public ProgressForm progressForm = new ProgressForm();
         private string folderBrowserDialog_Description = null;
+        private string messageBox_UpdateFailed = null;
 
         // コピー先のフォルダ名
         const string text_Components = "Components";
@@ -94,7 +95,14 @@ namespace OnSupport_Updater
             // the copy finishes.
             Thread thread = new Thread(() =>
             {
-                CopyResourceFiles();
+                try
+                {
+                    CopyResourceFiles();
+                }
+                catch(Exception ex)
+                {
+                    ShowUpdateFailedMessage(ex);
+                }
                 // メインフォーム閉じる
                 Application.Exit();
             });
@@ -116,7 +124,16 @@ namespace OnSupport_Updater
             // Keeps the 0% form on screen for two seconds before any file is written.
             System.Threading.Thread.Sleep(2000);
 
-            CopyResourceFiles();
+            try
+            {
+                CopyResourceFiles();
+            }
+            catch(Exception ex)
+            {
+                // A failed update starts nothing.
+                ShowUpdateFailedMessage(ex);
+                return;
+            }
             // Started only after every file is written, so the process that starts is the new
             // executable.
             BootWelsalioOnSupport();
@@ -141,6 +158,7 @@ namespace OnSupport_Updater
             this.updateButton.Text       = resources[MultiLanguageResourceManager.StringTag.Button_Update];
             this.cancelButton.Text       = resources[MultiLanguageResourceManager.StringTag.Button_Cancel];
             this.folderBrowserDialog_Description = resources[ MultiLanguageResourceManager.StringTag.FolderBrowserDialog_Description_SelectWelsalioOnSupportInstallPath ];
+            this.messageBox_UpdateFailed = resources[ MultiLanguageResourceManager.StringTag.MessageBox_UpdateFailed ];
             this.installPathLabel.Text   = resources[ MultiLanguageResourceManager.StringTag.Label_InstallPath ];
             // The progress form is localized with the same language as this form.
             this.progressForm.Localize(twoLetterISOLanguageName);
@@ -276,7 +294,8 @@ namespace OnSupport_Updater
                     progressForm.SetProgress((int)((float)(100 * updatedResourceCount) / (float)totalResourceCount));
                     }
                     // Overwrites any existing file. An exception here, for example a file in use,
-                    // ends the loop and propagates, leaving the remaining files unwritten.
+                    // ends the loop and propagates to the caller, which tells the user; the
+                    // remaining files stay unwritten.
                     File.WriteAllBytes(path, PathAndResourcesDictionary[path]);
                     ++updatedResourceCount;
                     // At 150 ms per file, 21 files take at least 3.15 s.
@@ -445,6 +464,18 @@ namespace OnSupport_Updater
             {
                 // なにもしない
             }
+        }
+
+        /// <summary>
+        /// Tells the user that a program file could not be written.
+        /// </summary>
+        private void ShowUpdateFailedMessage(Exception ex)
+        {
+            MessageBox.Show(
+                this.messageBox_UpdateFailed + "\n" + ex.Message,
+                Application.ProductName,
+                MessageBoxButtons.OK,
+                MessageBoxIcon.Error);
         }
 
         /// <summary>

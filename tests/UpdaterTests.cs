@@ -120,6 +120,29 @@ public class UpdaterTests
     }
 
     [Fact]
+    public void InteractiveUpdateThatCannotWriteAFileSaysSoAndEndsTheLoop()
+    {
+        Directory.CreateDirectory(Path.Combine(Install, "Rcl.dll"));   // a folder where a file must go
+        string caption = null;
+        using(var timer = new Timer { Interval = 100 })
+        {
+            // Closes the message box, the one form that is neither of the updater's own.
+            timer.Tick += (sender, e) =>
+            {
+                var box = Application.OpenForms.Cast<Form>().FirstOrDefault(open => !(open is UpdaterMainForm || open is ProgressForm));
+                if(box == null)
+                    return;
+                caption = box.Text;
+                box.Close();
+            };
+            timer.Start();
+            RunMainFormAndPress("updateButton");
+        }
+        Assert.Equal("OnSupport Updater", caption);
+        Assert.True(File.Exists(Path.Combine(Install, "Rcl.Device.dll")));
+    }
+
+    [Fact]
     public void CancelEndsTheLoopAndWritesNothing()
     {
         RunMainFormAndPress("cancelButton");
