@@ -528,6 +528,12 @@ namespace OnSupport_Updater
         #region フォーム上の各イベント
         private void updateButton_Click(object sender, EventArgs e)
         {
+            // With no install folder the files would land in the working folder; the user has to
+            // choose one with the "..." button first.
+            if( string.IsNullOrEmpty( this.installPathTextBox.Text ) )
+            {
+                return;
+            }
             // Hidden rather than closed, so the form and its handle stay available for the
             // worker's Invoke calls.
             Visible = false;
