@@ -566,6 +566,7 @@ namespace OnSupport_Updater
             {
                 this.installPathTextBox.Text = folderBrowserDialog.SelectedPath;
             }
+            folderBrowserDialog.Dispose( );
         }
         #endregion
     }
