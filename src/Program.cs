@@ -25,7 +25,7 @@ namespace OnSupport_Updater
             // コマンドライン引数から実行モードを判定
             // クラッシュからの自動復帰の場合は アップデート は静かに行う
             int mutexTimeout = 0;
-            bool isUpdatingOnlySlent = false;
+            bool isUpdatingOnlySilent = false;
             // Element 0 is the executable path, so a length other than 1 means at least one
             // argument; only the first is checked, and it must be exactly "-silent".
             if(Environment.GetCommandLineArgs().Length != 1)
@@ -35,7 +35,7 @@ namespace OnSupport_Updater
                     // Interactive mode uses a timeout of 0, so the mutex is tried once and the
                     // updater gives up immediately if it is held.
                     mutexTimeout = 32000;   // mutexのタイムアウトを32秒に設定
-                    isUpdatingOnlySlent = true;
+                    isUpdatingOnlySilent = true;
                 }
             }
 
@@ -79,7 +79,7 @@ namespace OnSupport_Updater
             }
 
             // リソースマネージャを取得
-            var resourecManager 
+            var resourceManager 
                 = OnSupport_Updater.MultiLanguageResourceManager.GetInstance( twoLetterISOLanguageName );
 
             // OSが見つからなかった時に、アップデートを適正に行わないため
@@ -87,7 +87,7 @@ namespace OnSupport_Updater
             {
                 // メッセージボックスを表示
                 MessageBox.Show(
-                            resourecManager[OnSupport_Updater.MultiLanguageResourceManager.StringTag.MessageBox_OnSupportNotInstalled],
+                            resourceManager[OnSupport_Updater.MultiLanguageResourceManager.StringTag.MessageBox_OnSupportNotInstalled],
                             Application.ProductName,
                             MessageBoxButtons.OK,
                             MessageBoxIcon.Asterisk );
@@ -102,7 +102,7 @@ namespace OnSupport_Updater
             {
                 // 既に起動されていた場合のメッセージボックスを表示
                 MessageBox.Show( 
-                            resourecManager[OnSupport_Updater.MultiLanguageResourceManager.StringTag.MessageBox_OnSupportIsRuning],
+                            resourceManager[OnSupport_Updater.MultiLanguageResourceManager.StringTag.MessageBox_OnSupportIsRuning],
                             ( "Welsalio " + Application.ProductName ),
                             MessageBoxButtons.OK );
                 //処理終了
@@ -111,7 +111,7 @@ namespace OnSupport_Updater
 
             // Silent mode never calls Application.Run and never shows the main form; only the
             // progress form appears.
-            if( isUpdatingOnlySlent == true )
+            if( isUpdatingOnlySilent == true )
             {
                 var mainForm = new UpdaterMainForm( welsalioOnSupportInstallPath, twoLetterISOLanguageName );
                 mainForm.UpdateWelsalioOnSupportSync();

@@ -185,7 +185,7 @@ namespace OnSupport_Updater
             var BN20Controller_dllPath        = Path.Combine(installPathTextBox.Text, @"BN20Controller.dll");
             var Interop_ADODB_dllPath         = Path.Combine(installPathTextBox.Text, @"Interop.ADODB.dll");
             var Interop_CDO_dllPath           = Path.Combine(installPathTextBox.Text, @"Interop.CDO.dll");
-            var Interop_IWshRuntineLibrary_dllPath
+            var Interop_IWshRuntimeLibrary_dllPath
                                               = Path.Combine(installPathTextBox.Text, @"Interop.IWshRuntimeLibrary.dll");
             var OnSupport_Components_Common_dllPath
                                               = Path.Combine(installPathTextBox.Text, @"OnSupport.Components.Common.dll");
@@ -206,7 +206,7 @@ namespace OnSupport_Updater
             PathAndResourcesDictionary.Add(BN20Controller_dllPath,                       OnSupport_Updater.Properties.Resources.BN20Controller);
             PathAndResourcesDictionary.Add(Interop_ADODB_dllPath,                        OnSupport_Updater.Properties.Resources.Interop_ADODB);
             PathAndResourcesDictionary.Add(Interop_CDO_dllPath,                          OnSupport_Updater.Properties.Resources.Interop_CDO);
-            PathAndResourcesDictionary.Add(Interop_IWshRuntineLibrary_dllPath,           OnSupport_Updater.Properties.Resources.InteropIWshRuntimeLibrary);
+            PathAndResourcesDictionary.Add(Interop_IWshRuntimeLibrary_dllPath,           OnSupport_Updater.Properties.Resources.InteropIWshRuntimeLibrary);
             PathAndResourcesDictionary.Add(OnSupport_Components_Common_dllPath,          OnSupport_Updater.Properties.Resources.OnSupport_Components_Common);
             PathAndResourcesDictionary.Add(OnSupport_Components_CommonUI_dllPath,        OnSupport_Updater.Properties.Resources.OnSupport_Components_CommonUI);
             PathAndResourcesDictionary.Add(OnSupport_Components_Core_dllPath,            OnSupport_Updater.Properties.Resources.OnSupport_Components_Core);
