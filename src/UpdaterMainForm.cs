@@ -356,12 +356,12 @@ namespace OnSupport_Updater
             var VersaCAMMVSfmicPath    = Path.Combine(WelsalioDeviceFolder, @"VersaCAMM VS\VersaCAMM VS.fmic");
             Write(VersaCAMMVSfmicPath, OnSupport_Updater.Properties.Resources.fmic_VersaCAMM_VS);
 
-            var versaUVFolderPath1  = Path.Combine(WelsalioDeviceFolder, @"VersaUV");
+            var versaUVFolderPath   = Path.Combine(WelsalioDeviceFolder, @"VersaUV");
             // CreateDirectory also creates missing parents, so the device folder and its root
             // exist from here on.
-            CreateWelsalioFolder(versaUVFolderPath1);
-            var versaUVFolderPath2  = Path.Combine(WelsalioDeviceFolder, @"VersaUV v3");
-            CreateWelsalioFolder(versaUVFolderPath2);
+            CreateWelsalioFolder(versaUVFolderPath);
+            var versaUVv3FolderPath = Path.Combine(WelsalioDeviceFolder, @"VersaUV v3");
+            CreateWelsalioFolder(versaUVv3FolderPath);
             var versaSTUDIOFolderPath = Path.Combine(WelsalioDeviceFolder, @"VersaSTUDIO");
             CreateWelsalioFolder(versaSTUDIOFolderPath);
 
