@@ -111,7 +111,7 @@ namespace OnSupport_Updater
 
             // Silent mode never calls Application.Run and never shows the main form; only the
             // progress form appears.
-            if( isUpdatingOnlySilent == true )
+            if( isUpdatingOnlySilent )
             {
                 var mainForm = new UpdaterMainForm( welsalioOnSupportInstallPath, twoLetterISOLanguageName );
                 mainForm.UpdateWelsalioOnSupportSync();

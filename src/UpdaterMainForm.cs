@@ -285,13 +285,13 @@ namespace OnSupport_Updater
                     {
                         //if it is another thread, then I should use invoker to set the property values in the "owner" thread.
                         this.Invoke(new Action(
-                            () => { progressForm.SetProgress((int)((float)(100 * updatedResourceCount) / (float)totalResourceCount)); }
+                            () => { progressForm.SetProgress((int)((float)(100 * updatedResourceCount) / totalResourceCount)); }
                             ));
                     }
                     else
                     {
                     //if the invoke is NOT required, just set the property value.
-                    progressForm.SetProgress((int)((float)(100 * updatedResourceCount) / (float)totalResourceCount));
+                    progressForm.SetProgress((int)((float)(100 * updatedResourceCount) / totalResourceCount));
                     }
                     // Overwrites any existing file. An exception here, for example a file in use,
                     // ends the loop and propagates to the caller, which tells the user; the
@@ -308,13 +308,13 @@ namespace OnSupport_Updater
                     {
                         //if it is another thread, then I should use invoker to set the property values in the "owner" thread.
                         this.Invoke(new Action(
-                            () => { progressForm.SetProgress((int)((float)(100 * updatedResourceCount) / (float)totalResourceCount)); }
+                            () => { progressForm.SetProgress((int)((float)(100 * updatedResourceCount) / totalResourceCount)); }
                             ));
                     }
                     else
                     {
                     //if the invoke is NOT required, just set the property value.
-                    progressForm.SetProgress((int)((float)(100 * updatedResourceCount) / (float)totalResourceCount));
+                    progressForm.SetProgress((int)((float)(100 * updatedResourceCount) / totalResourceCount));
                     }
 
                     // Encoding.Default is the system ANSI code page, not UTF-8.
