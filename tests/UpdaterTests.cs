@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using Thread = System.Threading.Thread;
 using System.Windows.Forms;
 using OnSupport_Updater;
 using Xunit;
@@ -108,7 +109,14 @@ public class UpdaterTests
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Config);
         var form = new UpdaterMainForm(Install, "en");
         form.Shown += (sender, e) => ((Button)form.Controls[button]).PerformClick();
+        // Application.Exit closes the forms and only then posts its quit message. When the update's
+        // thread calls it, wait for that thread and take the message, so it cannot end the next loop.
+        Thread exiting = null;
+        form.FormClosing += (sender, e) => exiting = Thread.CurrentThread;
         Application.Run(form);
+        if(exiting != Thread.CurrentThread)
+            exiting?.Join();
+        Application.DoEvents();
     }
 
     [Fact]
